@@ -1,0 +1,84 @@
+using UnityEngine;
+
+/// <summary>
+/// A shell that bounces up to maxReflection times and destroys any tank or shell it hits.
+/// </summary>
+public class ShellExplosion : MonoBehaviour
+{
+    private int _reflection;
+    private Rigidbody _rigidbody;
+    public float maxLifeTime = 3f;
+    public int maxReflection = 1;
+    public ParticleSystem explosionParticle;
+    public GameObject owner;
+
+    private void Start()
+    {
+        _reflection = 0;
+        _rigidbody = gameObject.GetComponent<Rigidbody>();
+
+        // The collider starts as a trigger for 0.1 seconds so it does not collide with the barrel
+        // it spawns inside.
+        EnableColliderTrigger();
+        Invoke("DisableColliderTrigger", 0.1f);
+
+        Destroy(gameObject, maxLifeTime);
+    }
+
+    private void DisableColliderTrigger()
+    {
+        gameObject.GetComponent<Collider>().isTrigger = false;
+    }
+
+    private void EnableColliderTrigger()
+    {
+        gameObject.GetComponent<Collider>().isTrigger = true;
+    }
+
+    private void OnCollisionExit(Collision other)
+    {
+        _rigidbody.freezeRotation = false;
+    }
+
+    private void OnCollisionEnter(Collision other)
+    {
+        // A hit on the owner destroys the shell; the owner is briefly made kinematic, presumably
+        // so the impact gives it no push.
+        if (other.gameObject.Equals(owner))
+        {
+            other.rigidbody.isKinematic = true;
+            Destroy(gameObject);
+            other.rigidbody.isKinematic = false;
+            return;
+        }
+
+        var isTank = LayerMask.LayerToName(other.gameObject.layer).Equals("Tank");
+        var isShell = other.gameObject.tag.Equals("Shell");
+
+        if (isTank || isShell || _reflection >= maxReflection)
+        {
+            Destroy(gameObject);
+
+            if (isTank)
+            {
+                Destroy(other.gameObject);
+            }
+
+            explosionParticle.transform.parent = null;
+            explosionParticle.Play();
+
+            Destroy(explosionParticle.gameObject, explosionParticle.main.duration);
+        }
+
+        // Reflects the velocity off the contact normal: v + 2|v·n|n flips the component going into
+        // the surface.
+        var dir = _rigidbody.velocity;
+        var normal = other.contacts[0].normal;
+        var forward = Mathf.Abs(Vector3.Dot(dir, normal));
+        var point = dir + 2 * forward * normal;
+        _rigidbody.velocity = point;
+        gameObject.transform.LookAt(_rigidbody.position + point);
+        _reflection++;
+        _rigidbody.freezeRotation = true;
+    }
+}
