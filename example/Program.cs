@@ -126,10 +126,10 @@ public static class Program
         camera.transform.rotation = Quaternion.Euler(90, 0, 0);
 
         var canvas = new GameObject("Canvas");
-        canvas.AddComponent<RectTransform>().position = new Vector3(640, 360, 0);
         var sight = new GameObject("Sight");
-        sight.AddComponent<RectTransform>().parent = canvas.transform;
+        sight.AddComponent<RectTransform>().parent = canvas.AddComponent<RectTransform>();
         sight.AddComponent<MousePoint>().canvas = canvas.AddComponent<Canvas>();
+        canvas.transform.position = new Vector3(640, 360, 0);
 
         var ground = new GameObject("Ground");
         ground.AddComponent<NavMeshSurface>();
@@ -138,8 +138,9 @@ public static class Program
         {
             foreach (var z in new[] { -10f, 20f })
             {
+                // At shell height, so that shells bounce off level.
                 var pillar = new GameObject("Pillar");
-                pillar.transform.position = new Vector3(x, 0, z);
+                pillar.transform.position = new Vector3(x, 1, z);
                 pillar.AddComponent<Collider>().radius = 3f;
             }
         }

@@ -111,7 +111,11 @@ namespace UnityEngine
                         continue;
                     }
 
-                    var touch = Vector3.Distance(a.transform.position, b.transform.position) < a.radius + b.radius;
+                    // The nearest the two came during the step, so that fast shells can't pass through.
+                    var moved = Moved(a) - Moved(b);
+                    var start = a.transform.position - b.transform.position - moved;
+                    var along = System.Math.Clamp(-Vector3.Dot(start, moved) / System.MathF.Max(moved.sqrMagnitude, 1e-6f), 0f, 1f);
+                    var touch = (start + moved * along).magnitude < a.radius + b.radius;
                     var was = touching.TryGetValue((a, b), out var collided);
                     if (touch && !was)
                     {
@@ -132,6 +136,12 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        private static Vector3 Moved(Collider c)
+        {
+            var body = c.GetComponent<Rigidbody>();
+            return body && !body.isKinematic ? body.velocity * Time.deltaTime : Vector3.zero;
         }
 
         private static void Message(Collider to, Collider other, string message)
