@@ -158,8 +158,6 @@ namespace UnityEngine
 
         public Transform transform => gameObject.transform;
 
-        public string tag => gameObject.tag;
-
         public bool CompareTag(string t) => gameObject.tag == t;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -289,7 +287,6 @@ namespace UnityEngine
     {
         public Vector2 anchoredPosition
         {
-            get => localPosition;
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
     }

@@ -74,6 +74,9 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
     }
 
+    /// <summary>
+    /// What the game runs on.
+    /// </summary>
     public enum RuntimePlatform
     {
         OSXEditor,
