@@ -23,11 +23,10 @@ namespace UnityEngine
         /// <summary>
         /// Takes a built object and its children out of the scene, as a prefab asset.
         /// </summary>
-        public static GameObject Prefab(GameObject root)
+        public static void Prefab(GameObject root)
         {
             objects.Remove(root);
             root.transform.children.ForEach(c => Prefab(c.gameObject));
-            return root;
         }
 
         public static void Load(string name)
