@@ -74,6 +74,7 @@ public class GameManager : MonoBehaviour
                 // row j=2 gives z = 2*60/2 - 25 = 35.
                 _spawnPositions[j * _col + i] =
                     new Vector3((float)i * 132 / (_col - 1) - 96, 0, (float)j * 60 / (_row - 1) - 25);
+                _spawnRotations[j * _col + i] = Quaternion.identity;
             }
         }
 

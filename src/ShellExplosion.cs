@@ -42,13 +42,14 @@ public class ShellExplosion : MonoBehaviour
 
     private void OnCollisionEnter(Collision other)
     {
-        // A hit on the owner destroys the shell; the owner is briefly made kinematic, presumably
-        // so the impact gives it no push.
+        // A hit on the owner destroys the shell, and the owner's velocity is cleared so the impact
+        // gives it no push.
         if (other.gameObject.Equals(owner))
         {
             other.rigidbody.isKinematic = true;
             Destroy(gameObject);
             other.rigidbody.isKinematic = false;
+            other.rigidbody.velocity = Vector3.zero;
             return;
         }
 
