@@ -98,19 +98,19 @@ public class EnemyMovement : MonoBehaviour
 
     private void Fire()
     {
-        var shll = Instantiate(shell, fireTransform.position, fireTransform.rotation);
+        var shellInstance = Instantiate(shell, fireTransform.position, fireTransform.rotation);
 
-        shll.velocity = lunchForce * fireTransform.forward;
+        shellInstance.velocity = lunchForce * fireTransform.forward;
         var oldScale = gameObject.transform.localScale;
-        shll.gameObject.transform.localScale =
+        shellInstance.gameObject.transform.localScale =
             new Vector3(shellSize * oldScale.x, shellSize * oldScale.y, shellSize * oldScale.z);
-        shll.GetComponent<ShellExplosion>().owner = gameObject;
+        shellInstance.GetComponent<ShellExplosion>().owner = gameObject;
     }
 
     private void Bomb()
     {
-        var btf = Instantiate(bomb, transform.position, transform.rotation);
-        btf.GetComponent<BombExplosion>().owner = gameObject;
-        btf.GetComponent<Renderer>().material.color = _renderers[0].material.color;
+        var bombInstance = Instantiate(bomb, transform.position, transform.rotation);
+        bombInstance.GetComponent<BombExplosion>().owner = gameObject;
+        bombInstance.GetComponent<Renderer>().material.color = _renderers[0].material.color;
     }
 }

@@ -63,20 +63,19 @@ public class TankShooting : MonoBehaviour
 
     private void Fire()
     {
-        var shll = Instantiate(shell, fireTransform.position, fireTransform.rotation);
-        shll.velocity = lunchForce * fireTransform.forward;
+        var shellInstance = Instantiate(shell, fireTransform.position, fireTransform.rotation);
+        shellInstance.velocity = lunchForce * fireTransform.forward;
         var oldScale = gameObject.transform.localScale;
-        shll.gameObject.transform.localScale =
+        shellInstance.gameObject.transform.localScale =
             new Vector3(shellSize * oldScale.x, shellSize * oldScale.y, shellSize * oldScale.z);
-        shll.GetComponent<ShellExplosion>().owner = gameObject;
+        shellInstance.GetComponent<ShellExplosion>().owner = gameObject;
     }
 
     private void Bomb()
     {
-        var trs = transform;
-        var btf = Instantiate(bomb, trs.position, trs.rotation);
-        btf.GetComponent<BombExplosion>().owner = gameObject;
+        var bombInstance = Instantiate(bomb, transform.position, transform.rotation);
+        bombInstance.GetComponent<BombExplosion>().owner = gameObject;
         // The bomb takes the colour of the first mesh, which TankManager sets to the tank colour.
-        btf.GetComponent<Renderer>().material.color = _renderers[0].material.color;
+        bombInstance.GetComponent<Renderer>().material.color = _renderers[0].material.color;
     }
 }
