@@ -28,7 +28,7 @@ public class GameManager : MonoBehaviour
     private Quaternion[] _spawnRotations;
     private WaitForSeconds _startWait;
     public TankManager[] tankManagers;
-    private int _param;
+    private int _enemyLevel;
     private int _row;
     private int _round;
     public Text messageText;
@@ -49,7 +49,7 @@ public class GameManager : MonoBehaviour
         _endWait = new WaitForSeconds(endDelay);
         _col = 5;
         _row = 3;
-        _param = 2;
+        _enemyLevel = 2;
         _round = 0;
         // The first manager's launch force is taken as the default.
         _defaultLunchForce = tankManagers[0].defaultLunchForce;
@@ -102,9 +102,9 @@ public class GameManager : MonoBehaviour
 
     private IEnumerator RoundStarting()
     {
-        // _param grows every round and drives the enemy scaling in EnhanceEnemy.
+        // _enemyLevel grows every round and drives the enemy scaling in EnhanceEnemy.
         _round++;
-        _param++;
+        _enemyLevel++;
 
         messageText.text = "ROUND " + _round;
 
@@ -150,10 +150,8 @@ public class GameManager : MonoBehaviour
         {
             if (i >= 0)
             {
-
-                var val = i;
                 idxList.RemoveAt(idxList.IndexOf(i));
-                idxList.Add(val);
+                idxList.Add(i);
             }
         }
 
@@ -161,9 +159,9 @@ public class GameManager : MonoBehaviour
         // 3, and round 52 gives 4.
         if (Mathf.FloorToInt(Mathf.Log(_round + 3)) + 1 != tankManagers.Length)
         {
-            // When a tank is added, _param resets to 3, and the new manager copies manager[1]'s
-            // settings.
-            _param = 3;
+            // When a tank is added, _enemyLevel resets to 3, and the new manager copies
+            // manager[1]'s settings.
+            _enemyLevel = 3;
             Array.Resize(ref tankManagers, Mathf.FloorToInt(Mathf.Log(_round + 3)) + 1);
             tankManagers[tankManagers.Length - 1] = new TankManager
             {
@@ -189,16 +187,16 @@ public class GameManager : MonoBehaviour
         {
             if (!manager.isPlayer)
             {
-                // For example, with _param = 3 the launch force becomes ln(3)^2 + default, about
-                // 1.21 + default.
+                // For example, with _enemyLevel = 3 the launch force becomes ln(3)^2 + default,
+                // about 1.21 + default.
                 manager.enemyMovement.lunchForce =
-                    Mathf.Log(_param) * Mathf.Log(_param) + manager.defaultLunchForce;
+                    Mathf.Log(_enemyLevel) * Mathf.Log(_enemyLevel) + manager.defaultLunchForce;
                 // The rapid-fire count is never below 2.
                 manager.enemyMovement.maxRapidFire =
-                    (int)Math.Max(2f, Mathf.Log(_param) * manager.enemyMovement.maxRapidFire);
+                    (int)Math.Max(2f, Mathf.Log(_enemyLevel) * manager.enemyMovement.maxRapidFire);
                 // The interval is capped at 0.2 seconds.
                 manager.enemyMovement.shotInterval =
-                    Mathf.Min(0.2f, Mathf.Pow(1.1f, -_param + 2) * manager.enemyMovement.shotInterval);
+                    Mathf.Min(0.2f, Mathf.Pow(1.1f, -_enemyLevel + 2) * manager.enemyMovement.shotInterval);
             }
         }
     }
@@ -309,9 +307,9 @@ public class GameManager : MonoBehaviour
 
             // Sweeps a 1000-unit sphere on the Default layer, up to 999 colliders, to clear
             // leftover shells and bombs.
-            var colliders = GetColliders(out var enemyNum, 999, "Default");
+            var colliders = GetColliders(out var size, 999, "Default");
 
-            for (var i = 0; i < enemyNum; i++)
+            for (var i = 0; i < size; i++)
             {
                 if (colliders[i].GetComponent<ShellExplosion>() || colliders[i].GetComponent<BombExplosion>())
                 {
