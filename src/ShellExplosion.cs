@@ -75,10 +75,10 @@ public class ShellExplosion : MonoBehaviour
         // the surface.
         var dir = _rigidbody.velocity;
         var normal = other.contacts[0].normal;
-        var forward = Mathf.Abs(Vector3.Dot(dir, normal));
-        var point = dir + 2 * forward * normal;
-        _rigidbody.velocity = point;
-        gameObject.transform.LookAt(_rigidbody.position + point);
+        var speedIntoSurface = Mathf.Abs(Vector3.Dot(dir, normal));
+        var reflected = dir + 2 * speedIntoSurface * normal;
+        _rigidbody.velocity = reflected;
+        gameObject.transform.LookAt(_rigidbody.position + reflected);
         _reflection++;
         _rigidbody.freezeRotation = true;
     }
